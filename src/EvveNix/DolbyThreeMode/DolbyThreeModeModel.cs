@@ -1,0 +1,9 @@
+using System.Xml.Serialization;
+
+namespace EvveNix.DolbyThreeMode
+{
+    internal interface IDolbyMode
+    {
+        DolbyModeResponse GetDolbyModeCapability();
+    }
+}
