@@ -62,20 +62,21 @@ namespace Evritra.Modern.ImController.ImClient.Plugin
         string HandleEvent(string eventReaction);
     }
 
+    public delegate Task<BrokerResponseTask> RequestCommandHandler(ContractRequest request,
+        Func<string, bool> intermediateResponseFunction, CancellationToken cancellationToken);
+
     public class CommandMapper
     {
-        private readonly Dictionary<string, Func<ContractRequest, Func<string, bool>, CancellationToken, Task<BrokerResponseTask>>> _handlers =
-            new Dictionary<string, Func<ContractRequest, Func<string, bool>, CancellationToken, Task<BrokerResponseTask>>>();
+        private readonly Dictionary<string, RequestCommandHandler> _handlers = new Dictionary<string, RequestCommandHandler>();
 
-        public void RegisterRequestCommandHandler(string contractName, string commandName,
-            Func<ContractRequest, Func<string, bool>, CancellationToken, Task<BrokerResponseTask>> handler)
+        public void RegisterRequestCommandHandler(string contractName, string commandName, RequestCommandHandler handler)
         {
             _handlers[contractName + "/" + commandName] = handler;
         }
 
-        internal Func<ContractRequest, Func<string, bool>, CancellationToken, Task<BrokerResponseTask>> Find(ContractRequest request)
+        internal RequestCommandHandler Find(ContractRequest request)
         {
-            Func<ContractRequest, Func<string, bool>, CancellationToken, Task<BrokerResponseTask>> handler;
+            RequestCommandHandler handler;
             if (!_handlers.TryGetValue(request.Name + "/" + request.Command.Name, out handler))
             {
                 throw new InvalidOperationException("No handler for " + request.Name + "/" + request.Command.Name);
