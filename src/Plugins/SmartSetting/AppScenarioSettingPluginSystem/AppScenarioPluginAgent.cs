@@ -20,8 +20,8 @@ namespace Evritra.Modern.Plugins.SmartSetting.AppScenarioSettingPluginSystem
     {
         public AppScenarioPluginAgent()
         {
-            string[] temString = System.Environment.GetEnvironmentVariable("windir").Split(new char[] { '\\' });
-            Valid_File = temString[0] + "\\ProgramData\\Evritra\\ImController\\Plugins\\EvritraAppScenarioPlugin\\x64" + "\\EvritraAppScenarioPlugin.dll.config";
+            string[] windirParts = System.Environment.GetEnvironmentVariable("windir").Split(new char[] { '\\' });
+            Valid_File = windirParts[0] + "\\ProgramData\\Evritra\\ImController\\Plugins\\EvritraAppScenarioPlugin\\x64" + "\\EvritraAppScenarioPlugin.dll.config";
         }
 
         public Evritra.Modern.Contracts.AppScenario.TouchScreenState GetTouchScreenState()
@@ -100,13 +100,13 @@ namespace Evritra.Modern.Plugins.SmartSetting.AppScenarioSettingPluginSystem
                         XmlDocument doc = new XmlDocument();
                         doc.XmlResolver = null;
                         doc.Load(configFile);
-                        XmlElement devicego = (XmlElement)doc.SelectSingleNode("device_data/setting");
-                        if (devicego != null)
+                        XmlNode settingNode = doc.SelectSingleNode("device_data/setting");
+                        if (settingNode != null)
                         {
-                            XmlNode node = devicego.SelectSingleNode("capture_stream_detected");
+                            XmlNode node = settingNode.SelectSingleNode("capture_stream_detected");
                             if (node != null)
                             {
-                                devicego.RemoveChild(node);
+                                settingNode.RemoveChild(node);
                                 doc.Save(configFile);
                                 RestartService();
                             }
