@@ -168,11 +168,10 @@ namespace Evritra.Modern.Plugins.SmartSetting.AppScenarioSettingPluginSystem
 
         private async Task<BrokerResponseTask> GetDolbyThreeModeAsync(ContractRequest request)
         {
-            ContractResponse Response = null;
             var myResponse = _idolbyMode.GetDolbyModeCapability();
             var myResponseText = Serializer.Serialize(myResponse);
             
-            Response = new ContractResponse()
+            var response = new ContractResponse()
             {
                 ContractVersion = ContractConstants.Get.ContractVersion,
                 Response = new ResponseData()
@@ -186,7 +185,7 @@ namespace Evritra.Modern.Plugins.SmartSetting.AppScenarioSettingPluginSystem
                 KeepAliveMinutes = Int32.MaxValue,
                 IsComplete = true,
                 PercentageComplete = 100,
-                ContractResponse = Response
+                ContractResponse = response
             });
         }
     }
