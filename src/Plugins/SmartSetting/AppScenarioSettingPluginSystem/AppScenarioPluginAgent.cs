@@ -24,9 +24,9 @@ namespace Evritra.Modern.Plugins.SmartSetting.AppScenarioSettingPluginSystem
             Valid_File = windirParts[0] + "\\ProgramData\\Evritra\\ImController\\Plugins\\EvritraAppScenarioPlugin\\x64" + "\\EvritraAppScenarioPlugin.dll.config";
         }
 
-        public Evritra.Modern.Contracts.AppScenario.TouchScreenState GetTouchScreenState()
+        public TouchScreenState GetTouchScreenState()
         {
-            Evritra.Modern.Contracts.AppScenario.TouchScreenState touchScreenState = new Evritra.Modern.Contracts.AppScenario.TouchScreenState();
+            TouchScreenState touchScreenState = new TouchScreenState();
             bool result = DependDll.GetTouchScreenStatus();
             if (result)
             {
@@ -39,7 +39,7 @@ namespace Evritra.Modern.Plugins.SmartSetting.AppScenarioSettingPluginSystem
             return touchScreenState;
         }
 
-        public void SetTouchScreenState(Evritra.Modern.Contracts.AppScenario.TouchScreenState touchScreenState)
+        public void SetTouchScreenState(TouchScreenState touchScreenState)
         {
             bool val;
             if (touchScreenState.Switch == "On")
@@ -55,7 +55,7 @@ namespace Evritra.Modern.Plugins.SmartSetting.AppScenarioSettingPluginSystem
         }
 
 
-        public void UpdateConfigState(Evritra.Modern.Contracts.AppScenario.UpdateConfig config)
+        public void UpdateConfigState(UpdateConfig config)
         {
             try
             {
@@ -85,7 +85,7 @@ namespace Evritra.Modern.Plugins.SmartSetting.AppScenarioSettingPluginSystem
             }
         }
 
-        public void UpdateDolbyXML(Evritra.Modern.Contracts.AppScenario.UpdateConfig config)
+        public void UpdateDolbyXML(UpdateConfig config)
         {
             try
             {
@@ -224,7 +224,7 @@ namespace Evritra.Modern.Plugins.SmartSetting.AppScenarioSettingPluginSystem
             catch (Exception ex)
             {
 
-                Evritra.Modern.Utilities.Services.Logging.Logger.Log(Evritra.Modern.Utilities.Services.Logging.Logger.LogSeverity.Debug, "GetDolbyModeCapability() Catch error {0}", ex.ToString());
+                Logger.Log(Logger.LogSeverity.Debug, "GetDolbyModeCapability() Catch error {0}", ex.ToString());
                 return new EvveNix.DolbyThreeMode.DolbyModeResponse()
                 {
                     List = new EvveNix.DolbyThreeMode.DolbyModeCapabilityList()
